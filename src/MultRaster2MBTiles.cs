@@ -974,7 +974,7 @@ namespace Raster2JaldeTix
             //生成图片文件并把投影添加进去
             string path = Application.StartupPath + "\\temp.img";
             if (File.Exists(path)) File.Delete(path);
-            Driver drvOut = Gdal.GetDriverByName("HFA");
+            OSGeo.GDAL.Driver drvOut = Gdal.GetDriverByName("HFA");
             // A one-band byte raster starts as 0; rasterising burns 255 into every cell touched by
             // a feature.
             topRasterDs = drvOut.Create(path, size[0], size[1], 1, OSGeo.GDAL.DataType.GDT_Byte, null);

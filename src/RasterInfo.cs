@@ -104,9 +104,9 @@ namespace Raster2JaldeTix
                         info.ColorMap.ColorMapEntitys.Add(new ColorMapEntity()
                         {
                             A = colorEntry.c4,//Alpha通道值
-                            B = colorEntry.c1,//第一通道值
+                            R = colorEntry.c1,//第一通道值
                             G = colorEntry.c2,//第二通道值
-                            R = colorEntry.c3//第三通道值
+                            B = colorEntry.c3//第三通道值
                         });
                     }
                 }

@@ -500,13 +500,13 @@ namespace Raster2JaldeTix
         }
 
         /// <summary>
-        /// Same rendering at BestResolution instead of a fixed size: tile side is Bound.Width /
-        /// BestResolution, truncated, so a 100 m bound at 0.3 m gives 333 pixels. The mask here
-        /// only blanks pixels; it never skips the tile.
+        /// Same rendering at BestResolution instead of a fixed size: the square tile's side covers
+        /// the bound's longer side, rounded as Envelope2Rect rounds, so a 100 m by 40 m bound at
+        /// 0.3 m gives 333 pixels. The mask here only blanks pixels; it never skips the tile.
         /// </summary>
         private void CreateJaldeTixBestResolution(TileInfo tile)
         {
-            int TileSize = (int)(tile.Bound.Width / BestResolution);
+            int TileSize = Math.Max((int)(tile.Bound.Width / BestResolution + 0.5), (int)(tile.Bound.Height / BestResolution + 0.5));
             byte[] bgrValues = new byte[TileSize * TileSize * 4];
             for (int i = 0; i < TileSize * TileSize; i++)
             {
@@ -675,6 +675,7 @@ namespace Raster2JaldeTix
 
 
                 tile.Data = s.ToArray();
+                tile.Resolution = res;
             }
 
         }

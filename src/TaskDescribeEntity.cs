@@ -21,6 +21,14 @@ namespace Raster2JaldeTix
         /// 图层中对象的索引
         /// </summary>
         public int LayerIndex { get; set; }
+
+        /// <summary>
+        /// 列表中显示的"数据源/图层"文本
+        /// </summary>
+        public override string ToString()
+        {
+            return LayerSourcePath + "/" + LayerName;
+        }
     }
 
     /// <summary>

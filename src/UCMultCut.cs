@@ -98,6 +98,7 @@ namespace Raster2JaldeTix
                 }
                 catch (Exception ex)
                 {
+                    SetState(false);
                     MessageBox.Show(ex.Message, "参数设置异常");
                     return;
                 }
@@ -153,6 +154,7 @@ namespace Raster2JaldeTix
                 }
                 catch (Exception ex)
                 {
+                    SetState(false);
                     DownTime?.Invoke(DateTime.Now, 0);
                     MessageBox.Show(ex.Message, "提示");
                 }
@@ -361,9 +363,8 @@ namespace Raster2JaldeTix
         public void SetLayerInfos(List<LayerInfo> layerInfos)
         {
             this.listBoxVector.Items.Clear();
-            this.listBoxFileList.Items.AddRange(layerInfos.ToArray());
-            this.selectMdbLayer.Clear();
-            this.selectMdbLayer.AddRange(layerInfos);
+            this.listBoxVector.Items.AddRange(layerInfos.ToArray());
+            this.selectMdbLayer = new List<LayerInfo>(layerInfos);
         }
         public void OnFormClosing(object sender, FormClosingEventArgs e)
         {
@@ -418,12 +419,12 @@ namespace Raster2JaldeTix
                     frmSelectLayer.VectorPaths = mdbFiles;
                     frmSelectLayer.Owner = this.Parent as Form;
 
-                    // This is replaced on every pick that includes .mdb files, so only that pick's
-                    // layers can be found by their "source/layer" text.
-                    this.selectMdbLayer = new List<LayerInfo>();
+                    // Every pick's layers are kept, so each listed layer can be found by its
+                    // "source/layer" text.
+                    if (this.selectMdbLayer == null) this.selectMdbLayer = new List<LayerInfo>();
                     if (frmSelectLayer.ShowDialog() == DialogResult.OK)
                     {
-                        this.selectMdbLayer = frmSelectLayer.SelectVectorNames;
+                        this.selectMdbLayer.AddRange(frmSelectLayer.SelectVectorNames);
                         foreach (var mdbLayer in frmSelectLayer.SelectVectorNames)
                         {
                             this.listBoxVector.Items.Add(mdbLayer.LayerSourcePath + "/" + mdbLayer.LayerName);
@@ -581,12 +582,12 @@ namespace Raster2JaldeTix
                 List<LayerInfo> layerInfos = new List<LayerInfo>();
                 foreach (var item in listBoxVector.Items)
                 {
-                    // Entries containing '/' are resolved through selectMdbLayer by their
-                    // "source/layer" text, and unmatched ones are skipped.
-                    if (item.ToString().Contains("/"))
+                    // Entries that selectMdbLayer holds under their "source/layer" text are
+                    // layers of a data source; every other entry is a file path.
+                    LayerInfo layer = selectMdbLayer == null ? null : selectMdbLayer.Find(p => p.LayerSourcePath + "/" + p.LayerName == item.ToString());
+                    if (layer != null)
                     {
-                        LayerInfo layer = selectMdbLayer.Find(p => p.LayerSourcePath + "/" + p.LayerName == item.ToString());
-                        if (layer != null) layerInfos.Add(new LayerInfo() { LayerSourcePath = layer.LayerSourcePath, LayerIndex = 0, LayerName = layer.LayerName });
+                        layerInfos.Add(new LayerInfo() { LayerSourcePath = layer.LayerSourcePath, LayerIndex = 0, LayerName = layer.LayerName });
                         continue;
                     }
                     layerInfos.Add(new LayerInfo() { LayerSourcePath = item.ToString(), LayerIndex = 0, LayerName = null });
@@ -610,11 +611,8 @@ namespace Raster2JaldeTix
             }
             catch (Exception)
             {
-                throw;
-            }
-            finally
-            {
                 progressBar1.Hide();
+                throw;
             }
         }
 
@@ -772,10 +770,10 @@ namespace Raster2JaldeTix
                 List<LayerInfo> layerInfos = new List<LayerInfo>();
                 foreach (var item in listBoxVector.Items)
                 {
-                    if (item.ToString().Contains("/"))
+                    LayerInfo layer = selectMdbLayer == null ? null : selectMdbLayer.Find(p => p.LayerSourcePath + "/" + p.LayerName == item.ToString());
+                    if (layer != null)
                     {
-                        LayerInfo layer = selectMdbLayer.Find(p => p.LayerSourcePath + "/" + p.LayerName == item.ToString());
-                        if (layer != null) layerInfos.Add(new LayerInfo() { LayerSourcePath = layer.LayerSourcePath, LayerIndex = 0, LayerName = layer.LayerName });
+                        layerInfos.Add(new LayerInfo() { LayerSourcePath = layer.LayerSourcePath, LayerIndex = 0, LayerName = layer.LayerName });
                         continue;
                     }
                     layerInfos.Add(new LayerInfo() { LayerSourcePath = item.ToString(), LayerIndex = 0, LayerName = null });
@@ -828,7 +826,7 @@ namespace Raster2JaldeTix
             else selectMdbLayer = new List<LayerInfo>();
             if (taskEntity.LayerInfos != null && taskEntity.LayerInfos.Count > 0)
             {
-                listBoxFileList.Items.AddRange(taskEntity.LayerInfos.ToArray());
+                listBoxVector.Items.AddRange(taskEntity.LayerInfos.ToArray());
                 this.selectMdbLayer.AddRange(taskEntity.LayerInfos);
             }
             if (taskEntity.RasterPaths != null && taskEntity.RasterPaths.Count > 0)
@@ -847,6 +845,7 @@ namespace Raster2JaldeTix
             this.txtLevel.Text = taskEntity.Level.ToString();
             this.txtPicSize.Text = taskEntity.TileSize.ToString();
             this.txtThreadNo.Text = taskEntity.ThreadNum.ToString();
+            this.txtBuffer.Text = taskEntity.Distance.ToString();
             this.cboxTileFormat.SelectedIndex = taskEntity.TileType == "0" ? 0 : 1;
         }
 

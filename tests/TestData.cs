@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.Drawing;
+using System.IO;
+
+namespace Raster2JaldeTix.Tests
+{
+    /// <summary>
+    /// Paths of the shipped test data (tests/data: 200 m square RGB raster at 1 m in UTM 50N, a
+    /// paletted and a non-square raster, three polygons in a shapefile, two layers in a
+    /// GeoPackage named .mdb) and readers of written tile databases.
+    /// </summary>
+    internal static class TestData
+    {
+        public static string Path(string name)
+        {
+            return System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", name);
+        }
+
+        public static string NewOutput(string ext = ".jaldetix")
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "r2j-tests");
+            Directory.CreateDirectory(dir);
+            return System.IO.Path.Combine(dir, Guid.NewGuid().ToString("N") + ext);
+        }
+
+        /// <summary>
+        /// Rows of a query, each as its column values.
+        /// </summary>
+        public static List<object[]> Query(string file, string sql)
+        {
+            var rows = new List<object[]>();
+            using (var conn = new SQLiteConnection("Data Source=" + file))
+            {
+                conn.Open();
+                using (var cmd = new SQLiteCommand(sql, conn))
+                using (var reader = cmd.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        var row = new object[reader.FieldCount];
+                        reader.GetValues(row);
+                        rows.Add(row);
+                    }
+                }
+            }
+            return rows;
+        }
+
+        public static Bitmap Decode(object blob)
+        {
+            return new Bitmap(new MemoryStream((byte[])blob));
+        }
+    }
+}

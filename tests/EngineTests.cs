@@ -144,7 +144,7 @@ namespace Raster2JaldeTix.Tests
 
             // 1301 m at 1 m a pixel: level 2 at 325 pixels gives 1.0008 m, nearer than 326.
             int level, size;
-            double best = MultRaster2MBTiles.GetBestLevelAndSize(new List<string> { TestData.Path("big.tif") }, out level, out size);
+            double best = MultRaster2MBTiles.GetBestLevelAndSize(new List<string> { TestData.Path("bigimage.tif") }, out level, out size);
             Assert.Equal(new[] { 1.0, 2, 325 }, new[] { best, level, size });
         }
 

@@ -3,6 +3,10 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Drawing;
 using System.IO;
+using Xunit;
+
+// One cut at a time: the writer's queue is shared, and the control tests share one UI thread.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Raster2JaldeTix.Tests
 {

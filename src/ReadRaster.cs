@@ -737,7 +737,8 @@ namespace Raster2JaldeTix
         }
 
         /// <summary>
-        /// Aborts the worker thread; tiles already queued but not written by then are lost.
+        /// Aborts the worker thread and waits for it to end, so that no tile of a stopped cut is
+        /// queued after the writer drops the queue; tiles queued but not written by then are lost.
         /// </summary>
         public void Dispose()
         {
@@ -746,6 +747,7 @@ namespace Raster2JaldeTix
                 try
                 {
                     doThread.Abort();
+                    doThread.Join();
                 }
                 catch
                 {

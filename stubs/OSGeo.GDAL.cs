@@ -12,8 +12,7 @@ namespace OSGeo.GDAL
     /// </summary>
     public enum Access
     {
-        GA_ReadOnly = 0,
-        GA_Update = 1
+        GA_ReadOnly = 0
     }
 
     /// <summary>

@@ -24,9 +24,6 @@ namespace OSGeo.OGR
     /// </summary>
     public enum wkbGeometryType
     {
-        wkbUnknown = 0,
-        wkbPoint = 1,
-        wkbLineString = 2,
         wkbPolygon = 3
     }
 

@@ -9,6 +9,19 @@ namespace Raster2JaldeTix.Tests
 {
     public class ControlTests
     {
+        /// <summary>
+        /// Lists rgb.tif, sets level and tile size with two threads and PNG, and the output.
+        /// </summary>
+        static void LoadRgb(Host host, string output, int level, int size)
+        {
+            host.Ui(() =>
+            {
+                host.Cut.SetRasterFiles(new List<string> { TestData.Path("rgb.tif") });
+                host.Cut.SetParams(level, 2, size, "png");
+                host.Cut.SetSaveFilePath(output);
+            });
+        }
+
         [Fact]
         public void AddRasters_FillsParametersAndEditsTheList()
         {
@@ -69,12 +82,7 @@ namespace Raster2JaldeTix.Tests
             string output = TestData.NewOutput();
             using (var host = new Host())
             {
-                host.Ui(() =>
-                {
-                    host.Cut.SetRasterFiles(new List<string> { TestData.Path("rgb.tif") });
-                    host.Cut.SetParams(3, 2, 64, "png");
-                    host.Cut.SetSaveFilePath(output);
-                });
+                LoadRgb(host, output, 3, 64);
                 host.Click("btnOk");
                 host.WaitFor(() => host.Find<Label>("lbTips").Text.StartsWith("耗时"));
                 Assert.Equal(new[] { "系统提示：" }, host.Messages);
@@ -90,12 +98,7 @@ namespace Raster2JaldeTix.Tests
             string output = TestData.NewOutput();
             using (var host = new Host())
             {
-                host.Ui(() =>
-                {
-                    host.Cut.SetRasterFiles(new List<string> { TestData.Path("rgb.tif") });
-                    host.Cut.SetParams(8, 2, 256, "png");
-                    host.Cut.SetSaveFilePath(output);
-                });
+                LoadRgb(host, output, 8, 256);
                 host.Click("btnOk");
                 host.WaitFor(() => host.Cut.IsProcessing);
 
@@ -141,13 +144,8 @@ namespace Raster2JaldeTix.Tests
             string shp = TestData.Path("shapes.shp"), mdb = TestData.Path("layers.mdb");
             using (var host = new Host())
             {
-                host.Ui(() =>
-                {
-                    host.Cut.SetRasterFiles(new List<string> { TestData.Path("rgb.tif") });
-                    host.Cut.SetParams(3, 2, 64, "png");
-                    host.Cut.SetSaveFilePath(output);
-                    host.Find<TextBox>("txtBuffer").Text = "5";
-                });
+                LoadRgb(host, output, 3, 64);
+                host.Ui(() => host.Find<TextBox>("txtBuffer").Text = "5");
                 host.Files.Enqueue(shp);
                 host.Click("btnAddVector");
                 host.WaitFor(() => host.Find<ListBox>("listBoxVector").Items.Count == 1);

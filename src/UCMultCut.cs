@@ -593,10 +593,11 @@ namespace Raster2JaldeTix
                     layerInfos.Add(new LayerInfo() { LayerSourcePath = item.ToString(), LayerIndex = 0, LayerName = null });
                 }
 
-                // With no vector layers the cut starts at once on the UI thread, using whatever
-                // toplayer currently holds.
+                // With no vector layers the cut starts at once on the UI thread, with no clip
+                // layer.
                 if (layerInfos == null || layerInfos.Count <= 0)
                 {
+                    toplayer = null;
                     UnionCallBack();
                     return;
                 }
@@ -623,10 +624,12 @@ namespace Raster2JaldeTix
                 this.taskParamsEntity = paramsEntity;
                 ProjectionStr = projectionStr;
                 this.saveType = EnumSaveType.Level;
-                // Without geometries the cut runs synchronously on the calling thread. Otherwise
-                // CreateLayer runs on a new thread, and its exceptions do not reach this catch.
+                // Without geometries the cut runs synchronously on the calling thread, with no
+                // clip layer. Otherwise CreateLayer runs on a new thread, and its exceptions do
+                // not reach this catch.
                 if (geometrys == null || geometrys.Count <= 0)
                 {
+                    toplayer = null;
 
                     CreateJaldetix(taskParamsEntity);
                     return;
@@ -658,10 +661,10 @@ namespace Raster2JaldeTix
         public void CutRasterMul(TaskDescribeEntity taskEnity)
         {
             this.saveType = EnumSaveType.Level;
-            // With no layers, the cut runs on the calling thread, using whatever toplayer
-            // currently holds.
+            // With no layers, the cut runs on the calling thread, with no clip layer.
             if (taskEnity.LayerInfos == null || taskEnity.LayerInfos.Count <= 0)
             {
+                toplayer = null;
                 UnionCallBackMul(taskEnity);
                 return;
             }

@@ -140,7 +140,7 @@ namespace Raster2JaldeTix.Tests
         [Fact]
         public void VectorList_ShapefileAndMdbLayers_ClipTheCut()
         {
-            string output = TestData.NewOutput();
+            string output = TestData.NewOutput(), whole = TestData.NewOutput();
             string shp = TestData.Path("shapes.shp"), mdb = TestData.Path("layers.mdb");
             using (var host = new Host())
             {
@@ -159,7 +159,16 @@ namespace Raster2JaldeTix.Tests
 
                 host.Click("btnOk");
                 host.WaitFor(() => host.Find<Label>("lbTips").Text.StartsWith("耗时"));
+
+                host.Ui(() => host.Find<ListBox>("listBoxVector").SelectedIndex = 0);
+                host.Click("btnDelVector");
+                host.Click("btnDelVector");
+                host.WaitFor(() => host.Find<ListBox>("listBoxVector").Items.Count == 0);
+                host.Ui(() => host.Cut.SetSaveFilePath(whole));
+                host.Click("btnOk");
+                host.WaitFor(() => host.Find<Label>("lbTips").Text.StartsWith("耗时"));
             }
+            Assert.Equal(21L, TestData.Query(whole, "select count(*) from tiles")[0][0]);
             var present = Level2(output);
             Assert.True(present(0, 0) && present(0, 3));
             Assert.False(present(3, 2));
@@ -211,13 +220,12 @@ namespace Raster2JaldeTix.Tests
             var square = UnionVector.GetVectorLayerFeatures(new List<LayerInfo> { new LayerInfo { LayerSourcePath = TestData.Path("shapes.shp") } })[2];
             string clipped = TestData.NewOutput(), plain = TestData.NewOutput();
             var done = new System.Threading.ManualResetEventSlim();
-            foreach (var geometries in new[] { new List<OSGeo.OGR.Geometry> { square.Shape.GetGeometryRef() }, null })
+            using (var cut = new UCMultCut())
             {
-                // A control keeps its clip layer, so each cut has its own.
-                using (var cut = new UCMultCut())
+                cut.DownTime += (time, seconds) => done.Set();
+                foreach (var geometries in new[] { new List<OSGeo.OGR.Geometry> { square.Shape.GetGeometryRef() }, null })
                 {
                     done.Reset();
-                    cut.DownTime += (time, seconds) => done.Set();
                     cut.CutRasterToJaldetix(geometries, Task(geometries == null ? plain : clipped));
                     Assert.True(done.Wait(60000));
                 }

@@ -89,9 +89,10 @@ namespace Raster2JaldeTix
         /// </summary>
         public void Dispose()
         {
-            // Only the mask raster is released; the Datasets in Rasters are not released here.
+            // Releases the mask raster and the Datasets in Rasters.
             if (topRasterDs != null) topRasterDs.Dispose();
             if (topRaster != null) topRaster.Dispose();
+            foreach (var item in Rasters) item.Dispose();
         }
 
         /// <summary>
@@ -209,13 +210,13 @@ namespace Raster2JaldeTix
                                 pixels[pixelIndex * 4] = b;
                                 pixels[pixelIndex * 4 + 1] = g;
                                 pixels[pixelIndex * 4 + 2] = r;
+                                if (pixels[pixelIndex * 4 + 3] == 0) count++;
                                 pixels[pixelIndex * 4 + 3] = 255;
                             }
                             catch (Exception ex)
                             {
                                 throw ex;
                             }
-                            count++;
                         }
                     }
                 }
@@ -243,12 +244,12 @@ namespace Raster2JaldeTix
                                 pixels[pixelIndex * 4] = r;
                                 pixels[pixelIndex * 4 + 1] = r;
                                 pixels[pixelIndex * 4 + 2] = r;
+                                if (pixels[pixelIndex * 4 + 3] == 0) count++;
                                 pixels[pixelIndex * 4 + 3] = 255;
                             }
                             catch (Exception)
                             {
                             }
-                            count++;
                         }
                     }
                 }
@@ -274,11 +275,11 @@ namespace Raster2JaldeTix
                     {
                         bitmap.UnlockBits(data);
                     }
-                    // count adds up written pixels across all rasters, and overlapping rasters are
-                    // counted twice. Below one tile edge's worth of pixels (512 for a 512 tile)
-                    // the tile is saved as JPEG; otherwise it is saved as PNG. The chosen encoder
-                    // does not depend on ImgFormat.
-                    if (count < Math.Sqrt(pixels.Length / 4))
+                    // count is the number of pixels drawn, each once however many rasters cover it.
+                    // When more than TiledSize*(TiledSize-1) are drawn the tile is saved as JPEG,
+                    // since almost no transparency would be lost; otherwise it is saved as PNG. The
+                    // chosen encoder does not depend on ImgFormat.
+                    if (count > TiledSize * (TiledSize - 1))
                         bitmap.Save(ms, ImageFormat.Jpeg);
                     else
                     {
@@ -328,16 +329,18 @@ namespace Raster2JaldeTix
         /// <param name="resolution">影像分别率</param>
         /// <returns>影像矩形</returns>
         public static Rectangle Envelope2Rect(Envelope baseExtent, Envelope extent, double resolution)
-        {       //四舍五入计算影像矩形的宽高
-            // Values are rounded to the nearest pixel, so windows touching the same edge line up;
-            // e.g. 10.4 px becomes 10 and 10.5 becomes 11.
-            int width = (int)((extent.XMax - extent.XMin) / resolution + 0.5);
-            int height = (int)((extent.YMax - extent.YMin) / resolution + 0.5);
+        {
             //x 是从左向右的偏移，y 是从上向下的偏移
             int x = (int)((extent.XMin - baseExtent.XMin) / resolution + 0.5);
             // y is measured down from the top edge because image rows grow downward while map Y
             // grows upward.
             int y = (int)((baseExtent.YMax - extent.YMax) / resolution + 0.5);
+            //四舍五入计算影像矩形的宽高
+            // Each edge is rounded to the nearest pixel, so windows touching the same edge line up
+            // and a window inside the base stays inside it; e.g. 10.4 px becomes 10 and 10.5 becomes
+            // 11.
+            int width = (int)((extent.XMax - baseExtent.XMin) / resolution + 0.5) - x;
+            int height = (int)((baseExtent.YMax - extent.YMin) / resolution + 0.5) - y;
             return new Rectangle(x, y, width, height);
         }
 
@@ -1142,8 +1145,8 @@ namespace Raster2JaldeTix
         {
             try
             {
-                // With no vector layers, null is returned, and the caller then fails on Count.
-                if (VectorPaths == null || !(VectorPaths.Count > 0)) return null;
+                // With no vector layers there are no tiles.
+                if (VectorPaths == null || !(VectorPaths.Count > 0)) return new List<TileInfo>();
                 UnionVector.RegisterAllGdal();
                 List<TileInfo> allTileInfos = new List<TileInfo>();
                 foreach (LayerInfo layerInfo in VectorPaths)//一个个图层的计算

@@ -35,7 +35,16 @@ namespace Raster2JaldeTix
             // The filename encoding option set above has to take effect before this open, so paths
             // are passed in the local encoding rather than as UTF-8.
             Dataset ds = Gdal.Open(fileName, Access.GA_ReadOnly);
-            return Create(ds);
+            try
+            {
+                return Create(ds);
+            }
+            catch
+            {
+                // A raster that is refused is closed here, as no RasterInfo owns it.
+                if (ds != null) ds.Dispose();
+                throw;
+            }
         }
 
         /// <summary>
@@ -73,11 +82,12 @@ namespace Raster2JaldeTix
             double xleft = info.Geotransform[0];//  放射变化的X方向位置向量
 
             //判断是否为压缩分辨率
-            if ((Math.Round(info.Geotransform[1] + info.Geotransform[5], 1) != 0))
+            if ((Math.Round(info.Geotransform[1] + info.Geotransform[5], 1) != 0) || Math.Round((info.Geotransform[1] + info.Geotransform[5]) / info.Geotransform[1], 1) != 0)
             {
                 // Pixels must be square. North-up images have a negative Geotransform[5], so a
                 // square pixel makes the sum zero. For example, 0.5 + -0.5 rounds to 0 and passes,
-                // while 0.5 + -0.4 rounds to 0.1 and throws.
+                // while 0.5 + -0.4 rounds to 0.1 and throws. The sum is also taken relative to the
+                // pixel width, so 0.0001 + -0.00008 (0.2 of it) throws too.
                 throw new Exception("栅格对象被压缩");
             }
             // After the check above, this single value is the ground size of one pixel in both

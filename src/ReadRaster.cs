@@ -120,11 +120,12 @@ namespace Raster2JaldeTix
                 var sRect = MultRaster2MBTiles.Envelope2Rect(rasterInfo, env);
                 var dRect = MultRaster2MBTiles.Envelope2Rect(tile.Bound, env, res);
                 Band band = rasterInfo.Dataset.GetRasterBand(1);
-                // Band 1 decides the path: Float32 data goes through the three-band read or the
-                // per-band stretch, any other type through the byte reads.
+                // Band 1 decides the path: Float32 data goes through the three-band read (three
+                // or more bands, as RGB from bands 1-3) or the per-band stretch, any other type
+                // through the byte reads.
                 if (band.DataType == DataType.GDT_Float32)
                 {
-                    if (rasterInfo.Bands == 3)
+                    if (rasterInfo.Bands > 2)
                     {
                         byte[] buf = new byte[dRect.Width * dRect.Height * 3];
                         // Buffer is band-sequential: all red values, then all green, then all
@@ -407,12 +408,19 @@ namespace Raster2JaldeTix
                 int max = 0;
                 double minD = 0;
                 double maxD = 0;
-                // Uses the band's stored minimum and maximum; when none are stored both can come
-                // back 0, and the stretch then divides by zero.
+                // Uses the band's stored minimum and maximum; when either is not stored, both are
+                // computed from the band.
                 band.GetMinimum(out minD, out min);
                 DataType t = band.DataType;
 
                 band.GetMaximum(out maxD, out max);
+                if (min == 0 || max == 0)
+                {
+                    double[] minMax = new double[2];
+                    band.ComputeRasterMinMax(minMax, 1);
+                    minD = minMax[0];
+                    maxD = minMax[1];
+                }
 
                 byte[] buf = new byte[dRect.Width * dRect.Height];
                 int[] pafScanline = new int[dRect.Width * dRect.Height];
@@ -596,12 +604,12 @@ namespace Raster2JaldeTix
                     }
                 }
             }
-            // Unlike CreateJaldeTix, bg here counts transparent pixels, and every pixel the mask
-            // blanks lowers it again, so the JPEG test below means something different.
+            // As in CreateJaldeTix, bg counts pixels that are not transparent, and every such
+            // pixel the mask blanks lowers it again.
             int bg = 0;
             for (int i = 0; i < TileSize * TileSize; i++)
             {
-                if (bgrValues[i * 4 + 3] == 0)
+                if (bgrValues[i * 4 + 3] != 0)
                 {
                     bg++;
                 }
@@ -631,11 +639,11 @@ namespace Raster2JaldeTix
                                 byte pixel = c[idx];
                                 if (pixel > 250) continue;
                                 int i1 = dRect.X + i + (dRect.Y + j) * TileSize;
+                                if (bgrValues[i1 * 4 + 3] != 0) bg--;
                                 bgrValues[i1 * 4] = 255;
                                 bgrValues[i1 * 4 + 1] = 255;
                                 bgrValues[i1 * 4 + 2] = 255;
                                 bgrValues[i1 * 4 + 3] = 0;
-                                bg--;
                             }
                             catch (Exception)
                             {

@@ -54,8 +54,8 @@ namespace Raster2JaldeTix
                 try
                 {
                     // A union that throws is skipped, so that feature is silently left out of the
-                    // total.
-                    geometryTotal = geometryTotal.Union(geometryThis);
+                    // total; a feature with no geometry adds nothing.
+                    geometryTotal = UnionGeometry(geometryTotal, geometryThis);
                 }
                 catch
                 {
@@ -65,12 +65,12 @@ namespace Raster2JaldeTix
         }
 
         /// <summary>
-        /// Null on the left starts the accumulation; a null right-hand value is passed straight to
-        /// Union.
+        /// Null on the left starts the accumulation; a null right-hand value adds nothing.
         /// </summary>
         public static Geometry UnionGeometry(Geometry geometry1, Geometry geometry2)
         {
             if (geometry1 == null) return geometry2;
+            if (geometry2 == null) return geometry1;
             return geometry1.Union(geometry2);
         }
 
@@ -88,15 +88,20 @@ namespace Raster2JaldeTix
             Gdal.SetConfigOption("GDAL_FILENAME_IS_UTF8", "NO");
             Gdal.SetConfigOption("SHAPE_ENCODING", "");
             List<Layer> layers = new List<Layer>();
+            List<DataSource> dataSources = new List<DataSource>();
             foreach (LayerInfo layerInfo in layerPaths)
             {
                 DataSource dataSource = Ogr.Open(layerInfo.LayerSourcePath, 0);
+                dataSources.Add(dataSource);
                 if (string.IsNullOrEmpty(layerInfo.LayerName))
                     layers.Add(dataSource.GetLayerByIndex(0));
                 else
                     layers.Add(dataSource.GetLayerByName(layerInfo.LayerName));
             }
-            return UnionVectorLayers(layers, distance);
+            Layer resLayer = UnionVectorLayers(layers, distance);
+            // The result is a new in-memory layer, so the sources are closed once it is made.
+            foreach (DataSource dataSource in dataSources) dataSource.Dispose();
+            return resLayer;
         }
 
         /// <summary>
@@ -236,6 +241,8 @@ namespace Raster2JaldeTix
                 while ((feature = resLayer.GetNextFeature()) != null)
                 {
                     OSGeo.OGR.Geometry geometryThis = feature.GetGeometryRef();
+                    // A feature with no geometry has no bounds and gives no tile.
+                    if (geometryThis == null) continue;
                     geometryThis = geometryThis.Buffer(distance, 30);
                     geometryThis.GetEnvelope(envelope);
                     if (envelope != null)

@@ -231,6 +231,7 @@ namespace OSGeo.GDAL
         [DllImport(Gdal.Lib)] static extern IntPtr GDALGetRasterColorTable(IntPtr band);
         [DllImport(Gdal.Lib)] static extern double GDALGetRasterMinimum(IntPtr band, out int success);
         [DllImport(Gdal.Lib)] static extern double GDALGetRasterMaximum(IntPtr band, out int success);
+        [DllImport(Gdal.Lib)] static extern CPLErr GDALComputeRasterMinMax(IntPtr band, int approxOK, [Out] double[] minMax);
         [DllImport(Gdal.Lib)]
         static extern CPLErr GDALRasterIO(IntPtr band, int rwFlag, int xOff, int yOff, int xSize, int ySize, [Out] byte[] buffer,
             int bufXSize, int bufYSize, DataType bufType, int pixelSpace, int lineSpace);
@@ -266,6 +267,17 @@ namespace OSGeo.GDAL
         public void GetMaximum(out double val, out int hasval)
         {
             val = GDALGetRasterMaximum(handle, out hasval);
+        }
+
+        /// <summary>
+        /// 由像元计算最小值和最大值，approx_ok 非 0 时允许抽样
+        /// </summary>
+        public void ComputeRasterMinMax(double[] argout, int approx_ok)
+        {
+            lock (dataset)
+            {
+                GDALComputeRasterMinMax(handle, approx_ok, argout);
+            }
         }
 
         public CPLErr ReadRaster(int xOff, int yOff, int xSize, int ySize, byte[] buffer, int bufXSize, int bufYSize, int pixelSpace, int lineSpace)

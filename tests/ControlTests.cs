@@ -82,10 +82,18 @@ namespace Raster2JaldeTix.Tests
             string output = TestData.NewOutput();
             using (var host = new Host())
             {
+                // A click with no save path, then one with a listed file that is no raster, fails
+                // with a message and leaves the inputs usable for the next click.
+                host.Ui(() => { host.Cut.SetParams(3, 2, 64, "png"); host.Find<ListBox>("listBoxFileList").Items.Add(TestData.Path("shapes.dbf")); });
+                host.Click("btnOk");
+                host.WaitFor(() => host.Messages.Count == 1);
+                host.Ui(() => host.Cut.SetSaveFilePath(output));
+                host.Click("btnOk");
+                host.WaitFor(() => host.Messages.Count == 2, 10000);
                 LoadRgb(host, output, 3, 64);
                 host.Click("btnOk");
-                host.WaitFor(() => host.Find<Label>("lbTips").Text.StartsWith("耗时"));
-                Assert.Equal(new[] { "系统提示：" }, host.Messages);
+                host.WaitFor(() => host.Find<Label>("lbTips").Text.StartsWith("耗时"), 10000);
+                Assert.Equal(new[] { "参数设置异常", "提示", "系统提示：" }, host.Messages);
                 Assert.EndsWith("s", host.Ui(() => host.Form.Text));
                 Assert.False(host.Ui(() => host.Cut.IsProcessing));
             }

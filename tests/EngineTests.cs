@@ -46,6 +46,13 @@ namespace Raster2JaldeTix.Tests
             Assert.Equal(200.0 / 128, double.Parse(meta["Resolution"]), 6);
             Assert.Contains("UTM zone 50N", meta["Projection"]);
             Assert.Single(TestData.Query(output, "select name from sqlite_master where name = 'tiles_index'"));
+
+            // A level-2 tile that edge.tif barely touches keeps its transparency.
+            output = TestData.NewOutput();
+            cut = new MultRaster2MBTiles() { Level = 3, TiledSize = 32, MBTilesPath = output };
+            cut.CreateMulFilesJaldeTix(new[] { "edge.tif", "float1.tif" }.Select(TestData.Path).ToList());
+            var sliver = TestData.Query(output, "select tile_data from tiles where zoom_level = 2 and tile_column = 2 and tile_row = 3");
+            Assert.Equal(0, TestData.Decode(sliver.Single()[0]).GetPixel(0, 0).A);
         }
 
         [Fact]
@@ -53,18 +60,25 @@ namespace Raster2JaldeTix.Tests
         {
             string output = TestData.NewOutput();
             var cut = new MultRaster2MBTiles() { Level = 3, TiledSize = 64, MBTilesPath = output, ImgFormat = System.Drawing.Imaging.ImageFormat.Png };
-            var files = new List<string> { TestData.Path("rgb.tif"), TestData.Path("palette.tif") };
+            // edge.tif's left edge lies half a level-0 pixel inside the tile and its right edge on
+            // the tile's; the Float32 rasters cover the top right: float1 a west-east ramp with no
+            // stored statistics, float4 four bands of 220, 20, 120 and 60.
+            var files = new[] { "rgb.tif", "palette.tif", "edge.tif", "float1.tif", "float4.tif" }.Select(TestData.Path).ToList();
             int[] last = RunCut(cut, () => cut.CreateMulFilesJaldeTix(files, 3, null));
 
             Assert.Equal(new[] { 21, 21 }, last);
+            Assert.Single(TestData.Query(output, "select tile_data from tiles where zoom_level = 0"));
             var tiles = TestData.Query(output, "select zoom_level, tile_column, tile_row, tile_data from tiles where zoom_level = 2");
             Assert.Equal(16, tiles.Count);
-            Func<long, long, Color> pixel = (col, row) => TestData.Decode(tiles.Single(t => (long)t[1] == col && (long)t[2] == row)[3]).GetPixel(10, 10);
+            Func<long, long, int, Color> pixel = (col, row, x) => TestData.Decode(tiles.Single(t => (long)t[1] == col && (long)t[2] == row)[3]).GetPixel(x, 10);
             // Tiles that are all opaque are stored as JPEG, so colours are compared within 3.
             Func<Color, Color, bool> near = (a, b) => Math.Abs(a.R - b.R) + Math.Abs(a.G - b.G) + Math.Abs(a.B - b.B) <= 3;
-            Assert.True(near(Color.FromArgb(200, 100, 50), pixel(0, 0)));
-            // The paletted raster, listed last, covers the bottom right quarter with entry 5: blue.
-            Assert.True(near(Color.FromArgb(0, 0, 255), pixel(3, 3)));
+            Assert.True(near(Color.FromArgb(200, 100, 50), pixel(0, 0, 10)));
+            // The paletted raster covers the bottom right quarter with entry 5: blue.
+            Assert.True(near(Color.FromArgb(0, 0, 255), pixel(3, 3, 10)));
+            Assert.True(near(Color.FromArgb(220, 20, 120), pixel(2, 0, 10)));
+            // One Float32 band is stretched between its own minimum and maximum into blue.
+            Assert.True(pixel(3, 0, 10).B < 100 && pixel(3, 0, 60).B > 200);
             Assert.Equal("false", TestData.Query(output, "select value from metadata where name = 'Elrozo'")[0][0]);
             Assert.Single(TestData.Query(output, "select name from sqlite_master where name = 'tiles_index'"));
         }
@@ -127,7 +141,8 @@ namespace Raster2JaldeTix.Tests
                 ImgFormat = System.Drawing.Imaging.ImageFormat.Png,
                 VectorPaths = new List<LayerInfo> { new LayerInfo { LayerSourcePath = TestData.Path("shapes.shp") } }
             };
-            RunCut(cut, () => cut.CreateTilesBestResolution(Rgb(), 2));
+            // edge.tif covers a few pixels of the tall feature's tile and none of the others.
+            RunCut(cut, () => cut.CreateTilesBestResolution(new List<string> { TestData.Path("edge.tif") }, 2));
 
             var rows = TestData.Query(output, "select xmin, xmax, ymin, ymax, resolution, tile_data from tiles order by xmin");
             Assert.Equal(3, rows.Count);
@@ -135,6 +150,8 @@ namespace Raster2JaldeTix.Tests
             // The tall feature, 20 by 90 m grown by 100, gives a 220 by 290 m bound: 145 pixels.
             var tall = rows.Single(r => (double)r[1] == 500270);
             Assert.Equal(145, TestData.Decode(tall[5]).Width);
+            // Nearly empty tiles keep their transparency in PNG.
+            Assert.All(rows, r => Assert.Equal(0, TestData.Decode(r[5]).GetPixel(5, 5).A));
         }
 
         [Fact]
@@ -166,6 +183,9 @@ namespace Raster2JaldeTix.Tests
 
             var tiles = UnionVector.GetTileInfosByLayer(new LayerInfo { LayerSourcePath = TestData.Path("layers.mdb"), LayerName = "second" }, 1);
             Assert.Equal(500029, Math.Round(tiles.Single().Bound.XMin, 3));
+            // A feature with no geometry gives no tile.
+            tiles = UnionVector.GetTileInfosByLayer(new LayerInfo { LayerSourcePath = TestData.Path("nullgeom.geojson") }, 1);
+            Assert.Equal(500019, Math.Round(tiles.Single().Bound.XMin, 3));
         }
 
         [Fact]
@@ -179,6 +199,11 @@ namespace Raster2JaldeTix.Tests
             var env = new OSGeo.OGR.Envelope();
             layer.GetNextFeature().GetGeometryRef().GetEnvelope(env);
             Assert.Equal(new[] { 500020.0, 4000030.0, 500100.0, 4000170.0 }, new[] { env.MinX, env.MinY, env.MaxX, env.MaxY }.Select(v => Math.Round(v)));
+
+            // A layer with no features adds nothing.
+            layer = UnionVector.UnionVectorLayers(new List<LayerInfo> { new LayerInfo { LayerSourcePath = TestData.Path("shapes.shp") }, new LayerInfo { LayerSourcePath = TestData.Path("empty.geojson") } }, 10);
+            layer.GetNextFeature().GetGeometryRef().GetEnvelope(env);
+            Assert.Equal(new[] { 500010.0, 500180.0 }, new[] { env.MinX, env.MaxX }.Select(v => Math.Round(v, 3)));
         }
 
         [Fact]

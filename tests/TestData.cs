@@ -12,8 +12,9 @@ namespace Raster2JaldeTix.Tests
 {
     /// <summary>
     /// Paths of the shipped test data (tests/data: 200 m square RGB raster at 1 m in UTM 50N, a
-    /// paletted and a non-square raster, three polygons in a shapefile, two layers in a
-    /// GeoPackage named .mdb) and readers of written tile databases.
+    /// paletted, a non-square, an edge and two Float32 rasters, three polygons in a shapefile, an
+    /// empty GeoJSON layer and one with a feature without geometry, two layers in a GeoPackage
+    /// named .mdb) and readers of written tile databases.
     /// </summary>
     internal static class TestData
     {

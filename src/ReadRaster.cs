@@ -25,7 +25,6 @@ namespace Raster2JaldeTix
         public RasterInfo TopRasterInfo { get; set; }
         private List<RasterInfo> Rasters = new List<RasterInfo>();
         private Dictionary<string, List<ColorMapTable>> ColorMapSource = null;
-        private bool isY = false;
         private List<TileInfo> doneList = new List<TileInfo>();
         /// <summary>
         /// Files that fail to open, or give no info, are dropped without notice, so Rasters can be
@@ -66,8 +65,8 @@ namespace Raster2JaldeTix
             // Pixel size for this tile: a 256 m wide bound at TiledSize 256 gives 1 m per pixel.
             double res = tile.Bound.Width / TiledSize;
             bool isVisible = false;
-            byte[] c = null;
-            System.Drawing.Rectangle sTempR = new System.Drawing.Rectangle();
+            byte[] mask = null;
+            System.Drawing.Rectangle maskRect = new System.Drawing.Rectangle();
             // With a mask set, a tile outside the mask extent is also skipped, because isVisible
             // stays false.
             if (TopRasterInfo != null)
@@ -77,9 +76,9 @@ namespace Raster2JaldeTix
                 {
                     var sRect = MultRaster2MBTiles.Envelope2Rect(TopRasterInfo, env);
                     var dRect = MultRaster2MBTiles.Envelope2Rect(tile.Bound, env, res);
-                    sTempR = dRect;
-                    c = new byte[dRect.Width * dRect.Height];
-                    CPLErr rr = TopRasterInfo.Dataset.GetRasterBand(1).ReadRaster(sRect.X, sRect.Y, sRect.Width, sRect.Height, c,
+                    maskRect = dRect;
+                    mask = new byte[dRect.Width * dRect.Height];
+                    CPLErr rr = TopRasterInfo.Dataset.GetRasterBand(1).ReadRaster(sRect.X, sRect.Y, sRect.Width, sRect.Height, mask,
                         dRect.Width, dRect.Height, 0, 0);
                     if (rr != CPLErr.CE_None)
                     {
@@ -93,7 +92,7 @@ namespace Raster2JaldeTix
                             try
                             {
                                 int idx = (i + j * dRect.Width);
-                                byte pixel = c[idx];
+                                byte pixel = mask[idx];
                                 if (pixel > 250)
                                 {
                                     isVisible = true;
@@ -180,11 +179,11 @@ namespace Raster2JaldeTix
                             Band b1 = rasterInfo.Dataset.GetRasterBand(y);
                             if (b1.DataType == DataType.GDT_Float32)
                             {
-                                b = GetRasterByRand16bit(b1, sRect, dRect);
+                                b = GetRasterByBand16bit(b1, sRect, dRect);
                             }
                             else
                             {
-                                b = GetRasterByRand8bit(b1, sRect, dRect);
+                                b = GetRasterByBand8bit(b1, sRect, dRect);
 
                             }
                             for (int i = 0; i < dRect.Width; i++)
@@ -200,7 +199,7 @@ namespace Raster2JaldeTix
                                         if (pixel < 5)
                                             continue;
                                         int i1 = dRect.X + i + (dRect.Y + j) * TiledSize;
-                                        bgrValues[i1 * 4 + rasterInfo.Bands - y + 1 - 1] = pixel;
+                                        bgrValues[i1 * 4 + rasterInfo.Bands - y] = pixel;
                                         bgrValues[i1 * 4 + 3] = 255;
                                     }
                                     catch (Exception ex)
@@ -261,7 +260,7 @@ namespace Raster2JaldeTix
                     else
                     {
                         byte[] b = new byte[dRect.Width * dRect.Height];
-                        bool isColorMap = rasterInfo.ColorMap != null ? true : false;
+                        bool isColorMap = rasterInfo.ColorMap != null;
                         Band b1 = rasterInfo.Dataset.GetRasterBand(1);
                         CPLErr rr = b1.ReadRaster(sRect.X, sRect.Y, sRect.Width, sRect.Height, b,
                             dRect.Width, dRect.Height, 0, 0);
@@ -315,18 +314,18 @@ namespace Raster2JaldeTix
             int bg = 0;
             // Second mask pass: every mask pixel at or below 250 is forced to transparent white,
             // whatever the rasters drew there.
-            if (c != null)
+            if (mask != null)
             {
-                for (int i = 0; i < sTempR.Width; i++)
+                for (int i = 0; i < maskRect.Width; i++)
                 {
-                    for (int j = 0; j < sTempR.Height; j++)
+                    for (int j = 0; j < maskRect.Height; j++)
                     {
                         try
                         {
-                            int idx = (i + j * sTempR.Width);
-                            byte pixel = c[idx];
+                            int idx = (i + j * maskRect.Width);
+                            byte pixel = mask[idx];
                             if (pixel > 250) continue;
-                            int i1 = sTempR.X + i + (sTempR.Y + j) * TiledSize;
+                            int i1 = maskRect.X + i + (maskRect.Y + j) * TiledSize;
                             bgrValues[i1 * 4] = 255;
                             bgrValues[i1 * 4 + 1] = 255;
                             bgrValues[i1 * 4 + 2] = 255;
@@ -338,7 +337,6 @@ namespace Raster2JaldeTix
                     }
                 }
             }
-            bg = 0;
             // bg counts pixels that are not transparent; a tile with none is left with Data null.
             for (int i = 0; i < TiledSize * TiledSize; i++)
             {
@@ -350,18 +348,18 @@ namespace Raster2JaldeTix
             if (bg < 1) return;
             using (MemoryStream s = new MemoryStream())
             {
-                Bitmap bt459 = new Bitmap(TiledSize, TiledSize,
+                Bitmap bitmap = new Bitmap(TiledSize, TiledSize,
                                PixelFormat.Format32bppArgb);
                 try
                 {
-                    BitmapData bmpData = bt459.LockBits(new Rectangle(0, 0, bt459.Width, bt459.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
+                    BitmapData bmpData = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
                     try
                     {
                         System.Runtime.InteropServices.Marshal.Copy(bgrValues, 0, bmpData.Scan0, bgrValues.Length);
                     }
                     finally
                     {
-                        bt459.UnlockBits(bmpData);
+                        bitmap.UnlockBits(bmpData);
                     }
                     // JPEG is also used when more than TiledSize*(TiledSize-1) pixels are opaque,
                     // since almost no transparency would be lost; 256 gives a cutoff of 65280.
@@ -374,16 +372,16 @@ namespace Raster2JaldeTix
                         // Codecs are searched among decoders; for the built-in JPEG codec the
                         // format GUID matches the encoder too.
                         ImageCodecInfo encoder = GetEncoder(ImageFormat.Jpeg);
-                        bt459.Save(s, encoder, encoderParameters);
+                        bitmap.Save(s, encoder, encoderParameters);
                     }
                     else
                     {
-                        bt459.Save(s, ImageFormat.Png);
+                        bitmap.Save(s, ImageFormat.Png);
                     }
                 }
                 finally
                 {
-                    bt459.Dispose();
+                    bitmap.Dispose();
                 }
 
 
@@ -400,7 +398,7 @@ namespace Raster2JaldeTix
         /// <param name="sRect"></param>
         /// <param name="dRect"></param>
         /// <returns></returns>
-        private byte[] GetRasterByRand16bit(Band band, System.Drawing.Rectangle sRect, System.Drawing.Rectangle dRect)
+        private byte[] GetRasterByBand16bit(Band band, System.Drawing.Rectangle sRect, System.Drawing.Rectangle dRect)
         {
             try
             {
@@ -411,7 +409,6 @@ namespace Raster2JaldeTix
                 // Uses the band's stored minimum and maximum; when either is not stored, both are
                 // computed from the band.
                 band.GetMinimum(out minD, out min);
-                DataType t = band.DataType;
 
                 band.GetMaximum(out maxD, out max);
                 if (min == 0 || max == 0)
@@ -448,7 +445,7 @@ namespace Raster2JaldeTix
         /// <param name="band"></param>
         /// <param name="sRect"></param>
         /// <param name="dRect"></param>
-        private byte[] GetRasterByRand8bit(Band band, System.Drawing.Rectangle sRect, System.Drawing.Rectangle dRect)
+        private byte[] GetRasterByBand8bit(Band band, System.Drawing.Rectangle sRect, System.Drawing.Rectangle dRect)
         {
             byte[] buf = new byte[dRect.Width * dRect.Height];
             CPLErr rr = band.ReadRaster(sRect.X, sRect.Y, sRect.Width, sRect.Height, buf, dRect.Width, dRect.Height, 0, 0);
@@ -514,9 +511,9 @@ namespace Raster2JaldeTix
         /// </summary>
         private void CreateJaldeTixBestResolution(TileInfo tile)
         {
-            int TileSize = Math.Max((int)(tile.Bound.Width / BestResolution + 0.5), (int)(tile.Bound.Height / BestResolution + 0.5));
-            byte[] bgrValues = new byte[TileSize * TileSize * 4];
-            for (int i = 0; i < TileSize * TileSize; i++)
+            int tileSize = Math.Max((int)(tile.Bound.Width / BestResolution + 0.5), (int)(tile.Bound.Height / BestResolution + 0.5));
+            byte[] bgrValues = new byte[tileSize * tileSize * 4];
+            for (int i = 0; i < tileSize * tileSize; i++)
             {
                 bgrValues[i * 4] = 255;
                 bgrValues[i * 4 + 1] = 255;
@@ -554,7 +551,7 @@ namespace Raster2JaldeTix
                                 // transparent.
                                 if (r < 5 && g < 5 && b < 5)
                                     continue;
-                                int i1 = dRect.X + i + (dRect.Y + j) * TileSize;
+                                int i1 = dRect.X + i + (dRect.Y + j) * tileSize;
                                 bgrValues[i1 * 4] = b;
                                 bgrValues[i1 * 4 + 1] = g;
                                 bgrValues[i1 * 4 + 2] = r;
@@ -587,7 +584,7 @@ namespace Raster2JaldeTix
                                 byte pixel = b[idx];
                                 if (pixel < 5)
                                     continue;
-                                int i1 = dRect.X + i + (dRect.Y + j) * TileSize;
+                                int i1 = dRect.X + i + (dRect.Y + j) * tileSize;
                                 {
                                     bgrValues[i1 * 4] = pixel;
                                     bgrValues[i1 * 4 + 1] = pixel;
@@ -607,7 +604,7 @@ namespace Raster2JaldeTix
             // As in CreateJaldeTix, bg counts pixels that are not transparent, and every such
             // pixel the mask blanks lowers it again.
             int bg = 0;
-            for (int i = 0; i < TileSize * TileSize; i++)
+            for (int i = 0; i < tileSize * tileSize; i++)
             {
                 if (bgrValues[i * 4 + 3] != 0)
                 {
@@ -621,8 +618,8 @@ namespace Raster2JaldeTix
                 {
                     var sRect = MultRaster2MBTiles.Envelope2Rect(TopRasterInfo, env);
                     var dRect = MultRaster2MBTiles.Envelope2Rect(tile.Bound, env, res);
-                    byte[] c = new byte[dRect.Width * dRect.Height];
-                    CPLErr rr = TopRasterInfo.Dataset.GetRasterBand(1).ReadRaster(sRect.X, sRect.Y, sRect.Width, sRect.Height, c,
+                    byte[] mask = new byte[dRect.Width * dRect.Height];
+                    CPLErr rr = TopRasterInfo.Dataset.GetRasterBand(1).ReadRaster(sRect.X, sRect.Y, sRect.Width, sRect.Height, mask,
                         dRect.Width, dRect.Height, 0, 0);
                     if (rr != CPLErr.CE_None)
                     {
@@ -636,9 +633,9 @@ namespace Raster2JaldeTix
                             try
                             {
                                 int idx = (i + j * dRect.Width);
-                                byte pixel = c[idx];
+                                byte pixel = mask[idx];
                                 if (pixel > 250) continue;
-                                int i1 = dRect.X + i + (dRect.Y + j) * TileSize;
+                                int i1 = dRect.X + i + (dRect.Y + j) * tileSize;
                                 if (bgrValues[i1 * 4 + 3] != 0) bg--;
                                 bgrValues[i1 * 4] = 255;
                                 bgrValues[i1 * 4 + 1] = 255;
@@ -654,31 +651,31 @@ namespace Raster2JaldeTix
             }
             using (MemoryStream s = new MemoryStream())
             {
-                Bitmap bt459 = new Bitmap(TileSize, TileSize,
+                Bitmap bitmap = new Bitmap(tileSize, tileSize,
                                PixelFormat.Format32bppArgb);
                 try
                 {
-                    BitmapData bmpData = bt459.LockBits(new Rectangle(0, 0, bt459.Width, bt459.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
+                    BitmapData bmpData = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
                     try
                     {
                         System.Runtime.InteropServices.Marshal.Copy(bgrValues, 0, bmpData.Scan0, bgrValues.Length);
                     }
                     finally
                     {
-                        bt459.UnlockBits(bmpData);
+                        bitmap.UnlockBits(bmpData);
                     }
-                    if (ImageFormat.Jpeg.Equals(ImgFormat) || bg > TileSize * (TileSize - 1))
+                    if (ImageFormat.Jpeg.Equals(ImgFormat) || bg > tileSize * (tileSize - 1))
                     {
-                        bt459.Save(s, ImageFormat.Jpeg);
+                        bitmap.Save(s, ImageFormat.Jpeg);
                     }
                     else
                     {
-                        bt459.Save(s, ImageFormat.Png);
+                        bitmap.Save(s, ImageFormat.Png);
                     }
                 }
                 finally
                 {
-                    bt459.Dispose();
+                    bitmap.Dispose();
                 }
 
 

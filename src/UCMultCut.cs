@@ -18,9 +18,9 @@ namespace Raster2JaldeTix
         private double distance = 100;
         private EnumSaveType saveType = EnumSaveType.Level;
 
-        public event CutReport ReportMess = null;//commucate with the form
+        public event CutReport ReportMess = null;//communicate with the form
 
-        public event CutDown DownTime = null;//commucate  with the form
+        public event CutDown DownTime = null;//communicate  with the form
 
         public event SetCutFileName SetFileName = null;
 
@@ -61,7 +61,7 @@ namespace Raster2JaldeTix
             {
                 pMergeRaster = new MultRaster2MBTiles();
                 List<string> paths = new List<string>();
-                int ThreNumber = 1;
+                int threadNumber = 1;
                 try
                 {
                     foreach (var item in listBoxFileList.Items)
@@ -91,10 +91,10 @@ namespace Raster2JaldeTix
                     // starts.
                     if (String.IsNullOrEmpty(txtSaveFilePath.Text)) throw new Exception("请设置保存位置");
 
-                    ThreNumber = Convert.ToInt32(txtThreadNo.Text);
+                    threadNumber = Convert.ToInt32(txtThreadNo.Text);
                     // Zero or negative thread counts become 1. Non-numeric text throws and is
                     // shown in the message box below.
-                    ThreNumber = ThreNumber <= 0 ? 1 : ThreNumber;
+                    threadNumber = threadNumber <= 0 ? 1 : threadNumber;
                 }
                 catch (Exception ex)
                 {
@@ -149,7 +149,7 @@ namespace Raster2JaldeTix
                 };
                 try
                 {
-                    pMergeRaster.CreateMulFilesJaldeTix(paths, ThreNumber, null);
+                    pMergeRaster.CreateMulFilesJaldeTix(paths, threadNumber, null);
                     SetState(true);
                 }
                 catch (Exception ex)
@@ -479,7 +479,7 @@ namespace Raster2JaldeTix
         {
             pMergeRaster = new MultRaster2MBTiles();
             List<string> paths = new List<string>();
-            int ThreNumber = 1;
+            int threadNumber = 1;
             try
             {
                 foreach (var item in paramsEntity.RasterPaths)
@@ -534,8 +534,8 @@ namespace Raster2JaldeTix
 
                 if (String.IsNullOrEmpty(paramsEntity.TaskPath)) throw new Exception("请设置保存位置");
 
-                ThreNumber = paramsEntity.ThreadNum;
-                ThreNumber = ThreNumber <= 0 ? 1 : ThreNumber;
+                threadNumber = paramsEntity.ThreadNum;
+                threadNumber = threadNumber <= 0 ? 1 : threadNumber;
             }
             catch (Exception ex)
             {
@@ -561,7 +561,7 @@ namespace Raster2JaldeTix
             };
             try
             {
-                pMergeRaster.CreateMulFilesJaldeTix(paths, ThreNumber, envelopeCut);
+                pMergeRaster.CreateMulFilesJaldeTix(paths, threadNumber, envelopeCut);
             }
             catch (Exception ex)
             {
@@ -653,57 +653,57 @@ namespace Raster2JaldeTix
         /// </summary>
         private void UnionLayersMul(object obj)
         {
-            TaskDescribeEntity tasthEntity = obj as TaskDescribeEntity;
-            toplayer = UnionVector.UnionVectorLayers(tasthEntity.LayerInfos, distance);
-            UnionCallBackMul(tasthEntity);
+            TaskDescribeEntity taskEntity = obj as TaskDescribeEntity;
+            toplayer = UnionVector.UnionVectorLayers(taskEntity.LayerInfos, distance);
+            UnionCallBackMul(taskEntity);
         }
 
-        public void CutRasterMul(TaskDescribeEntity taskEnity)
+        public void CutRasterMul(TaskDescribeEntity taskEntity)
         {
             this.saveType = EnumSaveType.Level;
             // With no layers, the cut runs on the calling thread, with no clip layer.
-            if (taskEnity.LayerInfos == null || taskEnity.LayerInfos.Count <= 0)
+            if (taskEntity.LayerInfos == null || taskEntity.LayerInfos.Count <= 0)
             {
                 toplayer = null;
-                UnionCallBackMul(taskEnity);
+                UnionCallBackMul(taskEntity);
                 return;
             }
 
             // Unlike the other entry points, a Distance of 0 is passed on unchanged here.
-            this.distance = taskEnity.Distance;
+            this.distance = taskEntity.Distance;
             Thread thread = new Thread(new ParameterizedThreadStart(UnionLayersMul));
-            thread.Start(taskEnity);
+            thread.Start(taskEntity);
         }
 
-        private void UnionCallBackMul(TaskDescribeEntity taskEnity)
+        private void UnionCallBackMul(TaskDescribeEntity taskEntity)
         {
             pMergeRaster = new MultRaster2MBTiles();
-            int ThreNumber = 1;
+            int threadNumber = 1;
             try
             {
-                if (taskEnity.RasterPaths.Count == 0) throw new Exception("请选择文件");
+                if (taskEntity.RasterPaths.Count == 0) throw new Exception("请选择文件");
 
                 //set the image type
                 ImageFormat format = ImageFormat.Jpeg;
                 // TileType here is the combo index as text, as TaskParams stores it, so "0" means
                 // PNG and anything else JPEG. CreateJaldetix instead compares against "png".
-                if (taskEnity.TileType == "0")
+                if (taskEntity.TileType == "0")
                 {
                     format = ImageFormat.Png;
                 }
 
                 //set param of MultRaster2MBTiles param
                 pMergeRaster.ImgFormat = format;
-                pMergeRaster.Level = taskEnity.Level;
-                pMergeRaster.TiledSize = taskEnity.TileSize;
-                pMergeRaster.MBTilesPath = taskEnity.TaskPath;
+                pMergeRaster.Level = taskEntity.Level;
+                pMergeRaster.TiledSize = taskEntity.TileSize;
+                pMergeRaster.MBTilesPath = taskEntity.TaskPath;
                 pMergeRaster.TopLayer = toplayer;
                 pMergeRaster.SaveType = this.saveType;
 
-                if (String.IsNullOrEmpty(taskEnity.TaskPath)) throw new Exception("请设置保存位置");
+                if (String.IsNullOrEmpty(taskEntity.TaskPath)) throw new Exception("请设置保存位置");
 
-                ThreNumber = taskEnity.ThreadNum;
-                ThreNumber = ThreNumber <= 0 ? 1 : ThreNumber;
+                threadNumber = taskEntity.ThreadNum;
+                threadNumber = threadNumber <= 0 ? 1 : threadNumber;
             }
             catch (Exception)
             {
@@ -729,7 +729,7 @@ namespace Raster2JaldeTix
             try
             {
                 // Paths go through as listed, without the ';' splitting done in CreateJaldetix.
-                pMergeRaster.CreateMulFilesJaldeTix(taskEnity.RasterPaths, ThreNumber, null);
+                pMergeRaster.CreateMulFilesJaldeTix(taskEntity.RasterPaths, threadNumber, null);
             }
             catch (Exception ex)
             {

@@ -71,10 +71,10 @@ namespace Raster2JaldeTix
             #region 解决地理配准问题
             // Geotransform[3] is the Y of the image's top edge, which is why it becomes YMax in
             // Extent.
-            double ybottom = info.Geotransform[3];//  放射变换的Y方向位置向量
+            double ytop = info.Geotransform[3];//  放射变换的Y方向位置向量
             // With a negative Geotransform[5] this gives the lower edge. For example, 1000 + (-2 ×
             // 500 rows) = 0, which becomes YMin.
-            double ytop = info.Geotransform[3] + info.Geotransform[5] * info.YSize;//Y方向长度 加 Y起始点 = Y结束点
+            double ybottom = info.Geotransform[3] + info.Geotransform[5] * info.YSize;//Y方向长度 加 Y起始点 = Y结束点
 
             // For example, an origin of 100 with 2-unit pixels across 300 columns gives 100 + 2 ×
             // 300 = 700.
@@ -129,8 +129,8 @@ namespace Raster2JaldeTix
             {
                 XMax = xright,
                 XMin = xleft,
-                YMax = ybottom,
-                YMin = ytop
+                YMax = ytop,
+                YMin = ybottom
             };
 
             return info;

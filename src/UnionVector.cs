@@ -142,7 +142,7 @@ namespace Raster2JaldeTix
             Gdal.AllRegister();
             Gdal.SetConfigOption("GDAL_FILENAME_IS_UTF8", "NO");
             Gdal.SetConfigOption("SHAPE_ENCODING", "");
-            List<FeatureInfo> layerInfos = new List<FeatureInfo>();
+            List<FeatureInfo> featureInfos = new List<FeatureInfo>();
             foreach (LayerInfo layerInfo in layerPaths)
             {
                 DataSource dataSource = Ogr.Open(layerInfo.LayerSourcePath, 0);
@@ -156,9 +156,9 @@ namespace Raster2JaldeTix
                     layer = dataSource.GetLayerByName(layerInfo.LayerName);
                 }
                 if (layer != null)
-                    layerInfos.AddRange(GetLayerFeatures(layer));
+                    featureInfos.AddRange(GetLayerFeatures(layer));
             }
-            return layerInfos;
+            return featureInfos;
         }
 
         private static List<FeatureInfo> GetLayerFeatures(Layer layer )
@@ -168,17 +168,17 @@ namespace Raster2JaldeTix
             if (feature == null) return features;
             // Field indices are looked up once so the name and code are read only when the field
             // exists; otherwise they stay unset.
-            int index = layer.FindFieldIndex("XIJXZQMC", 0);
-            int index1 = layer.FindFieldIndex("XIJXZQDM", 0);
+            int nameIndex = layer.FindFieldIndex("XIJXZQMC", 0);
+            int codeIndex = layer.FindFieldIndex("XIJXZQDM", 0);
 
             do
             {
                 FeatureInfo featureInfo = new FeatureInfo();
-                if (index1 >= 0)
+                if (codeIndex >= 0)
                 {
                     featureInfo.Code = feature.GetFieldAsString("XIJXZQDM");
                 }
-                if (index >= 0)
+                if (nameIndex >= 0)
                 {
                     featureInfo.Name = feature.GetFieldAsString("XIJXZQMC");
                 }

@@ -584,7 +584,6 @@ namespace Raster2JaldeTix
                 
             List<TileInfo> allTileInfos = GetAllTiles(maxExtent, envelopeCut);
 
-            List<List<TileInfo>> tileInfosByThreads = new List<List<TileInfo>>();
             int index = 0;
             // Tiles are split into equal contiguous chunks and the last chunk takes the remainder;
             // e.g. 10 tiles over 3 threads gives 3, 3, 4. threadnumber must be at least 1.
@@ -649,7 +648,6 @@ namespace Raster2JaldeTix
             maxExtent = GetExtentZ(rasterExtent);
             List<TileInfo> allTileInfos = GetAllTiles(maxExtent);
 
-            List<List<TileInfo>> tileInfosByThreads = new List<List<TileInfo>>();
             int index = 0;
             int count = allTileInfos.Count / threadnumber;
             if (topRasterDs != null) topRaster = RasterInfo.Create(topRasterDs);
@@ -990,7 +988,7 @@ namespace Raster2JaldeTix
             {
                 // ALL_TOUCHED marks every cell that a geometry touches, not only cells whose
                 // centre it covers, so thin or small features still show in the mask.
-                int err = Gdal.RasterizeLayer(topRasterDs, 1, new int[] { 1 }, ogrlayer, IntPtr.Zero, IntPtr.Zero, 1, new double[] { 255 }, new string[] { "ALL_TOUCHED=TRUE" }, gdalcallback, "callback");
+                Gdal.RasterizeLayer(topRasterDs, 1, new int[] { 1 }, ogrlayer, IntPtr.Zero, IntPtr.Zero, 1, new double[] { 255 }, new string[] { "ALL_TOUCHED=TRUE" }, gdalcallback, "callback");
             }
             catch (Exception ex)
             {
@@ -1068,7 +1066,6 @@ namespace Raster2JaldeTix
             // holds.
             List<TileInfo> allTileInfos = GetBestResTiles();
 
-            List<List<TileInfo>> tileInfosByThreads = new List<List<TileInfo>>();
             int index = 0;
             int count = allTileInfos.Count / threadnumber;
             for (int i = 0; i < threadnumber; i++)
@@ -1114,7 +1111,6 @@ namespace Raster2JaldeTix
 
             List<TileInfo> allTileInfos = GetBestResTiles();
 
-            List<List<TileInfo>> tileInfosByThreads = new List<List<TileInfo>>();
             int index = 0;
             int count = allTileInfos.Count / threadnumber;
             for (int i = 0; i < threadnumber; i++)

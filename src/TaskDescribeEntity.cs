@@ -90,7 +90,7 @@ namespace Raster2JaldeTix
         public int ThreadNum { get; set; }
 
         /// <summary>
-        /// 重叠区类型
+        /// 瓦片格式
         /// </summary>
         public string TileType { get; set; }
         /// <summary>

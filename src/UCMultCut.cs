@@ -579,19 +579,7 @@ namespace Raster2JaldeTix
             {
                 this.saveType = EnumSaveType.Level;
                 SetState(true);
-                List<LayerInfo> layerInfos = new List<LayerInfo>();
-                foreach (var item in listBoxVector.Items)
-                {
-                    // Entries that selectMdbLayer holds under their "source/layer" text are
-                    // layers of a data source; every other entry is a file path.
-                    LayerInfo layer = selectMdbLayer == null ? null : selectMdbLayer.Find(p => p.LayerSourcePath + "/" + p.LayerName == item.ToString());
-                    if (layer != null)
-                    {
-                        layerInfos.Add(new LayerInfo() { LayerSourcePath = layer.LayerSourcePath, LayerIndex = 0, LayerName = layer.LayerName });
-                        continue;
-                    }
-                    layerInfos.Add(new LayerInfo() { LayerSourcePath = item.ToString(), LayerIndex = 0, LayerName = null });
-                }
+                List<LayerInfo> layerInfos = GetVector;
 
                 // With no vector layers the cut starts at once on the UI thread, with no clip
                 // layer.
@@ -773,6 +761,8 @@ namespace Raster2JaldeTix
                 List<LayerInfo> layerInfos = new List<LayerInfo>();
                 foreach (var item in listBoxVector.Items)
                 {
+                    // Entries that selectMdbLayer holds under their "source/layer" text are
+                    // layers of a data source; every other entry is a file path.
                     LayerInfo layer = selectMdbLayer == null ? null : selectMdbLayer.Find(p => p.LayerSourcePath + "/" + p.LayerName == item.ToString());
                     if (layer != null)
                     {
